@@ -230,7 +230,7 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
                     pageToRemove.Add(page);
                     continue;
                 }
-                if (Belveza.ECM.Migration.Common.Utils.GetFileSize(page.DocFileName) <= 0)
+                if (Utils.GetFileSize(page.DocFileName) <= 0)
                 {
                     pageToRemove.Add(page);
                     nbr++;
@@ -240,12 +240,11 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
             {
                 if (pageToRemove[i].IsMissing == true)
                 {
-                    // i is the position in the removal list, not the page's own Number.
-                    sb.AppendLine("Missing page number #" + i);
+                    sb.AppendLine("Missing page number #" + pageToRemove[i].Number);
                 }                 
                 else
                 {
-                    sb.AppendLine("Page Number #" + i + " is a null file");
+                    sb.AppendLine("Page Number #" + pageToRemove[i].Number + " is a null file");
                 }
                 this.m_pages.Remove(pageToRemove[i]);
             }

@@ -4,6 +4,30 @@ using System.IO;
 namespace Belveza.ECM.Migration.DocuwareLibrary
 {
     /// <summary>
+    /// One name=value line of a section.
+    /// </summary>
+    public class INIValue
+    {
+        private string m_name;
+        private string m_value;
+        public INIValue( string name, string value )
+        {
+            m_name = name;
+            m_value = value;
+        }
+
+        public string Name
+        {
+            get { return m_name; }
+        }
+
+        public string Value
+        {
+            get { return m_value; }
+        }
+    }
+
+    /// <summary>
     /// Untyped list of INIValue entries; order is file order and duplicate names are kept as
     /// separate entries.
     /// </summary>
