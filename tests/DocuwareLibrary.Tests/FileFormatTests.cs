@@ -12,9 +12,7 @@ namespace DocuwareLibrary.Tests
     {
         internal static String WriteTemp(String fileName, String text)
         {
-            String dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            String path = Path.Combine(dir, fileName);
+            String path = Path.Combine(ExplorerTests.NewFolder(), fileName);
             File.WriteAllText(path, text);
             return path;
         }
