@@ -228,6 +228,7 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
                 if (String.IsNullOrEmpty(page.DocFileName))
                 {
                     pageToRemove.Add(page);
+                    nbr++;
                     continue;
                 }
                 if (Utils.GetFileSize(page.DocFileName) <= 0)
@@ -317,38 +318,32 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
         }
         /// <summary>
         /// Follows the DWOFFSET chain row by row, loading each linked document, until an offset is
-        /// 0 or null or no row matches; any error ends the walk with what was collected so far.
+        /// 0 or null or no row matches; an error in a query or a document goes to the caller.
         /// </summary>
         public DocuwareDocument[] GetChildDocuments()
         {
             List<DocuwareDocument> docList = new List<DocuwareDocument>();
             DataRow currentParentRow = m_dataRow;
-            try
+            while (true)
             {
-                while (true)
+                int parentDocId = Convert.IsDBNull(currentParentRow["DWOFFSET"]) ? 0 : Convert.ToInt32(currentParentRow["DWOFFSET"]);
+                if (parentDocId == 0)
                 {
-                    int parentDocId = Convert.IsDBNull(currentParentRow["DWOFFSET"]) ? 0 : Convert.ToInt32(currentParentRow["DWOFFSET"]);
-                    if (parentDocId == 0)
-                    {
-                        break;
-                    }
-                    String sql = String.Format("SELECT * FROM {0} WHERE DWDOCID = {1}", m_archive.GetMainTableName(), parentDocId);
-                    DataTable dt = m_archive.GetDataTable(sql);
-                    if (dt.Rows.Count > 0)
-                    {
-                        DataRow dr = dt.Rows[0];
-                        DocuwareDocument doc = new DocuwareDocument(dr, m_archive);
-                        docList.Add(doc);
-                        currentParentRow = dr;
-                    }
-                    else
-                    {
-                        break;
-                    }
+                    break;
                 }
-            }
-            catch (Exception)
-            {
+                String sql = String.Format("SELECT * FROM {0} WHERE DWDOCID = {1}", m_archive.GetMainTableName(), parentDocId);
+                DataTable dt = m_archive.GetDataTable(sql);
+                if (dt.Rows.Count > 0)
+                {
+                    DataRow dr = dt.Rows[0];
+                    DocuwareDocument doc = new DocuwareDocument(dr, m_archive);
+                    docList.Add(doc);
+                    currentParentRow = dr;
+                }
+                else
+                {
+                    break;
+                }
             }
             return docList.ToArray();
         }

@@ -86,9 +86,9 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
         }
         public String[] GetArcNames(bool fullPath)
         {
-            // Until Load has filled the archive list, names come from a disk scan (sorted);
-            // afterwards they are the loaded archive names.
-            if (this.m_archives == null || this.m_archives.Count == 0)
+            // Full paths, and names until Load has filled the archive list, come from a disk scan
+            // (sorted); afterwards names are the loaded archive names.
+            if (fullPath || this.m_archives == null || this.m_archives.Count == 0)
             {
                 List<String> tmp = new List<String>();
                 getArcNames(m_config.ArchivePath, tmp, 0, fullPath);
@@ -212,76 +212,70 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
                         arc.DBProvider = provider;
                         arc.MainTableName = mainTable;
                         
-                        try
+                        String realMainTable = mainTable;
+                        // Oracle and MySQL need the upper-cased schema on the table name;
+                        // other providers query the bare name.
+                        if ((isOracle || isMySql) && !String.IsNullOrEmpty(dbRefFile.Schema))
                         {
-                            String realMainTable = mainTable;
-                            // Oracle and MySQL need the upper-cased schema on the table name;
-                            // other providers query the bare name.
-                            if ((isOracle || isMySql) && !String.IsNullOrEmpty(dbRefFile.Schema))
-                            {
-                                realMainTable = dbRefFile.Schema.ToUpper() + "." + realMainTable;
-                            }
-                            // Reads at most preflightCount (10) rows, using TOP, ROWNUM or LIMIT
-                            // by provider, only to learn the column names and types.
-                            sqlSYS = "SELECT " + (isOracle || isMySql ? "" : String.Format("TOP {0}", preflightCount)) + " * FROM " + realMainTable;
-                            if (isOracle)
-                            {
-                                sqlSYS = sqlSYS + " WHERE ROWNUM <= " + preflightCount.ToString();
-                            }
-                            else if(isMySql)
-                            {
-                                sqlSYS = sqlSYS + " LIMIT " + preflightCount.ToString();
-                            }
-                            DataTable dataTable = conn.GetDataTable(sqlSYS, false);
-                            arc.PreflightTable = dataTable;
-                            foreach (DataColumn c in dataTable.Columns)
-                            {
-                                DocuwareField fi = new DocuwareField();
-                                fi.Name = c.ColumnName;
-                                fi.DisplayName = c.ColumnName;
-                                // Columns named with the DW prefix are the archive's own system
-                                // columns and are flagged internal.
-                                if (c.ColumnName.StartsWith("DW"))
-                                {
-                                    fi.IsInternal = true;
-                                }
-                                Type colType = c.DataType;
-                                if (colType.Equals(typeof(String)))
-                                {
-                                    fi.FieldType = ArchiveFieldType.tString;
-                                }
-                                else if (colType.Equals(typeof(DateTime)))
-                                {
-                                    fi.FieldType = ArchiveFieldType.tDateTimeStraight;
-                                }
-                                else if (colType.Equals(typeof(decimal)) || colType.Equals(typeof(double)) || colType.Equals(typeof(float)))
-                                {
-                                    fi.FieldType = ArchiveFieldType.tDecimal;
-                                }
-                                else if (colType.Equals(typeof(Int32)) || colType.Equals(typeof(Int64)))
-                                {
-                                    fi.FieldType = ArchiveFieldType.tDecimal;
-                                }
-                                else
-                                {
-                                    fi.FieldType = ArchiveFieldType.Unknown;
-                                }
-                                arc.Fields.Add(fi);
-                            }
-                            arc.ConvVersion = "5";
-                            arc.Connection = conn;
-                            arc.MainTableName = mainTable;
-                            arc.MainTableOwner = dbRefFile.Schema;
-                            if (dbRefFile.DataPath != null)
-                            {
-                                foreach (var p in dbRefFile.DataPath)
-                                {
-                                    arc.SearchPaths.Add(p);
-                                }
-                            }
+                            realMainTable = dbRefFile.Schema.ToUpper() + "." + realMainTable;
                         }
-                        catch (Exception)
+                        // Reads at most preflightCount (10) rows, using TOP, ROWNUM or LIMIT
+                        // by provider, only to learn the column names and types.
+                        sqlSYS = "SELECT " + (isOracle || isMySql ? "" : String.Format("TOP {0}", preflightCount)) + " * FROM " + realMainTable;
+                        if (isOracle)
                         {
+                            sqlSYS = sqlSYS + " WHERE ROWNUM <= " + preflightCount.ToString();
+                        }
+                        else if(isMySql)
+                        {
+                            sqlSYS = sqlSYS + " LIMIT " + preflightCount.ToString();
+                        }
+                        DataTable dataTable = conn.GetDataTable(sqlSYS, false);
+                        arc.PreflightTable = dataTable;
+                        foreach (DataColumn c in dataTable.Columns)
+                        {
+                            DocuwareField fi = new DocuwareField();
+                            fi.Name = c.ColumnName;
+                            fi.DisplayName = c.ColumnName;
+                            // Columns named with the DW prefix are the archive's own system
+                            // columns and are flagged internal.
+                            if (c.ColumnName.StartsWith("DW"))
+                            {
+                                fi.IsInternal = true;
+                            }
+                            Type colType = c.DataType;
+                            if (colType.Equals(typeof(String)))
+                            {
+                                fi.FieldType = ArchiveFieldType.tString;
+                            }
+                            else if (colType.Equals(typeof(DateTime)))
+                            {
+                                fi.FieldType = ArchiveFieldType.tDateTimeStraight;
+                            }
+                            else if (colType.Equals(typeof(decimal)) || colType.Equals(typeof(double)) || colType.Equals(typeof(float)))
+                            {
+                                fi.FieldType = ArchiveFieldType.tDecimal;
+                            }
+                            else if (colType.Equals(typeof(Int32)) || colType.Equals(typeof(Int64)))
+                            {
+                                fi.FieldType = ArchiveFieldType.tDecimal;
+                            }
+                            else
+                            {
+                                fi.FieldType = ArchiveFieldType.Unknown;
+                            }
+                            arc.Fields.Add(fi);
+                        }
+                        arc.ConvVersion = "5";
+                        arc.Connection = conn;
+                        arc.MainTableName = mainTable;
+                        arc.MainTableOwner = dbRefFile.Schema;
+                        if (dbRefFile.DataPath != null)
+                        {
+                            foreach (var p in dbRefFile.DataPath)
+                            {
+                                arc.SearchPaths.Add(p);
+                            }
                         }
                         m_archives.Add(arc);
                     }
@@ -412,6 +406,7 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
             {
                 throw new Exception("Archive path not found");
             }
+            this.m_archives.Clear();
             
             // Full paths are required so each file can be opened; a database failure is shown to
             // the user and the next file goes on, while an INI read error escapes Load.

@@ -5,7 +5,6 @@ using Belveza.ECM.Migration.Common;
 using System.Data;
 using log4net;
 using System.Reflection;
-using DevExpress.XtraEditors;
 
 namespace Belveza.ECM.Migration.DocuwareLibrary
 {
@@ -93,7 +92,6 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
                     catch (Exception ex)
                     {
                         if (DocuwareIntegrityChecker.log.IsErrorEnabled) log.Error("Cannot verify document: " + row["DWDOCID"] + ": ", ex);
-                        XtraMessageBox.Show("ERror-verify: " + ex.ToString());
                         this.m_missingPageCount++;
                         if (!Convert.IsDBNull(row["DWDOCID"])) lastDocId = Convert.ToInt32(row["DWDOCID"]);
                         // An error skips the rest of the batch; paging restarts after the failed

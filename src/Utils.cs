@@ -17,23 +17,25 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
         public static string BrowsePath(string path)
         {
             // Create the dialog instance
-            FolderBrowserDialog folderDlg = new FolderBrowserDialog();
-            // Set our default path
-            if (Directory.Exists(path))
+            using (FolderBrowserDialog folderDlg = new FolderBrowserDialog())
             {
-                folderDlg.SelectedPath = path;
+                // Set our default path
+                if (Directory.Exists(path))
+                {
+                    folderDlg.SelectedPath = path;
+                }
+                else
+                {
+                    folderDlg.SelectedPath =
+                        Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                }
+                // Show the dialog
+                if (folderDlg.ShowDialog() == DialogResult.OK)
+                {
+                    return folderDlg.SelectedPath;
+                }
+                return path;
             }
-            else
-            {
-                folderDlg.SelectedPath =
-                    Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            }
-            // Show the dialog
-            if (folderDlg.ShowDialog() == DialogResult.OK)
-            {
-                return folderDlg.SelectedPath;
-            }
-            return path;
         }
         /// <summary>
         /// Clears read-only and other attributes so those files can be deleted too; subfolders are
@@ -111,6 +113,7 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
                                 retVal = "user";
                                 break;
                         }
+                        dsnKey.Close();
                     }
                     if (retVal != "") { break; }
                     dsnKey = null;

@@ -34,7 +34,8 @@ namespace DocuwareLibrary.Tests
                     + "CREATE TABLE DWTEST.ARCHIVE1_DSK (DWDISKNO INT, PATH VARCHAR(200));"
                     + "CREATE TABLE DWTEST.OLDARC (DWDOCID INT, DWDISK INT, DWTOTALPAGES INT, DWSYSTEMFLAGS INT, DWSTOREDATE DATE, DWSTORETIME INT, DWOFFSET INT, CUSTOMER VARCHAR(40));"
                     + "INSERT INTO DWTEST.ARCHIVE1 VALUES (1, 1, 2, 4, '2021-03-04 05:06:07', 0, 'Acme', 12.50, '2021-03-01'), (2, 1, 2, 0, '2021-03-05', 0, 'Beta', NULL, NULL), (70000, 1, 1, 0, '2021-03-06', 0, NULL, NULL, NULL);"
-                    + "INSERT INTO DWTEST.OLDARC VALUES (1, 1, 1, 0, '2020-05-17', 143005, 2, 'Acme'), (2, 1, 1, 0, '2020-05-18', NULL, 3, NULL), (3, 1, 1, 0, '2020-05-19', 250000, 0, NULL);", conn).ExecuteNonQuery();
+                    + "INSERT INTO DWTEST.OLDARC VALUES (1, 1, 1, 0, '2020-05-17', 143005, 2, 'Acme'), (2, 1, 1, 0, '2020-05-18', NULL, 3, NULL), (3, 1, 1, 0, '2020-05-19', 250000, 0, NULL);"
+                    + "DROP DATABASE IF EXISTS dwlower; CREATE DATABASE dwlower; CREATE TABLE dwlower.ARCHIVE2 (DWDOCID INT); CREATE TABLE dwlower.ARCHIVE2_DSK (DWDISKNO INT);", conn).ExecuteNonQuery();
             }
             WriteFile(DataPath, "000/000/000/0000000001/f0.tif", "page 1");
             WriteFile(DataPath, "000/000/000/0000000001/f2.tif", "page 3");
@@ -50,6 +51,7 @@ namespace DocuwareLibrary.Tests
             String reference = "[DatabaseReference]\nDBProvider=MYSQL\nConnectionString=" + Server + ";Database=DWTEST\nSchema=DWTEST\nDataPath=" + DataPath + "\nDataPath=/no/such/folder\n";
             WriteFile(ArchivePath, "a_down.adf", "[DatabaseReference]\nDBProvider=MYSQL\nConnectionString=" + Server + ";Port=1\n");
             WriteFile(ArchivePath, "b_ref.adf", reference);
+            WriteFile(ArchivePath, "c_lower.adf", "[DatabaseReference]\nDBProvider=MYSQL\nConnectionString=" + Server + ";Database=dwlower\nSchema=dwlower\n");
             WriteFile(MappedArchivePath, "b_ref.adf", reference + "[ArchiveMappings]\nARCHIVE1=Invoices,Orders\n");
             WriteFile(MappedArchivePath, "c_old.adf", "[DN31]\nODBC=1\nCONVVERSION=4\nSEARCH001=" + OldDataPath + "\n[Fields]\nCUSTOMER=1\n"
                 + "[ODBC_Setup]\nConnectString=Driver={MariaDB Unicode};" + Server + ";Database=DWTEST\n[TableName]\nMainTable=OLDARC\n");
@@ -91,7 +93,8 @@ namespace DocuwareLibrary.Tests
             DocuwareExplorer explorer = new DocuwareExplorer(new DocuwareConfig() { ArchivePath = m_db.ArchivePath });
             var boxes = Dialogs.Run(() => explorer.Load(), form => form.Close());
 
-            Assert.Equal("PROBLEM", boxes.Single().Text);
+            // c_lower.adf: the upper-cased schema names no database, so its preflight fails.
+            Assert.Equal(new[] { "PROBLEM", "PROBLEM" }, boxes.Select(b => b.Text));
             DocuwareArchive arc = explorer.Archives.Single();
             Assert.Equal("ARCHIVE1", arc.Name);
             Assert.Equal("ARCHIVE1_DSK", arc.DisksTableName);
@@ -129,7 +132,7 @@ namespace DocuwareLibrary.Tests
             Assert.Equal("header.xml", Path.GetFileName(doc.Pages[0].MetaFileName));
             Assert.Equal(3, doc.XmlDoc.FileInfos.ImageInfos[0].Children.Count);
             String log = null;
-            Assert.Equal(0, doc.FilterEmptyPages(ref log));
+            Assert.Equal(1, doc.FilterEmptyPages(ref log));
             Assert.Equal("Missing page number #2" + Environment.NewLine, log);
             Assert.Equal(2, doc.PageCount);
 
@@ -158,7 +161,8 @@ namespace DocuwareLibrary.Tests
         [Fact]
         public void AttachedDocumentsAreFollowedThroughDwOffset()
         {
-            DocuwareDocument first = ReadDocument(m_db.LoadMapped().Archives["c_old"], 1);
+            DocuwareArchive arc = m_db.LoadMapped().Archives["c_old"];
+            DocuwareDocument first = ReadDocument(arc, 1);
 
             DocuwareDocument[] children = first.GetChildDocuments();
             Assert.Equal(new[] { 2, 3 }, children.Select(c => c.DocumentID));
@@ -167,6 +171,8 @@ namespace DocuwareLibrary.Tests
             Assert.Equal(-2, first.GetParentID());
             Assert.True(children[0].IsAttachedDocument());
             Assert.Equal(2, children[1].GetParentID());
+            arc.SearchPaths.Clear();
+            Assert.Throws<ArgumentNullException>(() => first.GetChildDocuments());
         }
 
         [Fact]
@@ -176,8 +182,11 @@ namespace DocuwareLibrary.Tests
             DocuwareIntegrityChecker checker = new DocuwareIntegrityChecker(arc);
             DocuwareIntegrityChecker cancelled = new DocuwareIntegrityChecker(arc);
             cancelled.ProgressChanged += (sender, e) => cancelled.Cancel = true;
+            DocuwareArchive moved = m_db.LoadMapped().Archives["Orders"];
+            moved.SearchPaths.Remove(m_db.DataPath);
+            DocuwareIntegrityChecker failing = new DocuwareIntegrityChecker(moved);
 
-            foreach (DocuwareIntegrityChecker c in new[] { checker, cancelled })
+            foreach (DocuwareIntegrityChecker c in new[] { checker, cancelled, failing })
             {
                 ManualResetEventSlim finished = new ManualResetEventSlim();
                 c.ProgressFinished += (sender, e) => finished.Set();
@@ -190,6 +199,7 @@ namespace DocuwareLibrary.Tests
             Assert.True(cancelled.Cancel);
             Assert.Equal(1, cancelled.DocIndex);
             Assert.Equal(3, cancelled.DocCount);
+            Assert.Equal(3, failing.MissingPageCount);
         }
     }
 }
