@@ -139,7 +139,7 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
                 }
             }
             List<string> tableNames = new List<string>();
-            string dskTableSuffix = null;
+            string sysTableName = null;
             if (sysTable != null)
             {
                 String ARCHIVEField = "ARCHIVE";
@@ -153,13 +153,13 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
                 }
                 if (!String.IsNullOrEmpty(dbRefFile.Schema))
                 {
-                    dskTableSuffix = dbRefFile.Schema + ".";
+                    sysTableName = dbRefFile.Schema + ".";
                 }
                 else
                 {
-                    dskTableSuffix = "";
+                    sysTableName = "";
                 }
-                dskTableSuffix = "DWSYS";
+                sysTableName = "DWSYS";
             }
             else
             {
@@ -176,9 +176,9 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
             {                
                 String dskTableName = null;
                 String[] knownDiskTableSuffixes = new String[] { "_DSK", "_DSKS", "_DISKS" };
-                foreach (String kdsts in knownDiskTableSuffixes)
+                foreach (String suffix in knownDiskTableSuffixes)
                 {
-                    String testDiskTableName = mainTable + kdsts;
+                    String testDiskTableName = mainTable + suffix;
                     if (tableNames.Contains(testDiskTableName, StringComparer.CurrentCultureIgnoreCase))
                     {
                         dskTableName = testDiskTableName;
@@ -205,7 +205,7 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
                         arc.IsFlatPath = false;
                         arc.IsODBC = true;
                         arc.Name = tab;
-                        arc.SysTableName = dskTableSuffix;
+                        arc.SysTableName = sysTableName;
                         arc.SysTableOwner = dbRefFile.Schema;
                         arc.DisksTableName = dskTableName;
                         arc.ArchiveID = tab;
@@ -288,16 +288,16 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
         /// </summary>
         protected void ProcessADFFile(String fileName)
         {
-            INIFile nif = INIFile.Load(fileName);
+            INIFile iniFile = INIFile.Load(fileName);
             DocuwareArchive arch = new DocuwareArchive();
             arch.Name = Path.GetFileNameWithoutExtension(fileName);
             arch.ArchiveID = fileName;
-            INISection sectionDN31 = nif.Sections["DN31"];
-            INISection sectionFields = nif.Sections["Fields"];
-            INISection sectionFieldRename = nif.Sections["Field_Rename"];
-            INISection sectionODBC = nif.Sections["ODBC_Setup"];
-            INISection sectionTableName = nif.Sections["TableName"];
-            INISection sectionTableOwner = nif.Sections["TableOwner"];
+            INISection sectionDN31 = iniFile.Sections["DN31"];
+            INISection sectionFields = iniFile.Sections["Fields"];
+            INISection sectionFieldRename = iniFile.Sections["Field_Rename"];
+            INISection sectionODBC = iniFile.Sections["ODBC_Setup"];
+            INISection sectionTableName = iniFile.Sections["TableName"];
+            INISection sectionTableOwner = iniFile.Sections["TableOwner"];
             if (sectionDN31 != null)
             {
                 // ArchiveID starts as the file path but is replaced by DBDATETIME when [DN31]

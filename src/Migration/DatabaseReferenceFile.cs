@@ -23,8 +23,8 @@ namespace CYMEVEL.Migration.Common
         /// </summary>
         public static DatabaseReferenceFile FromFile(String fileName)
         {
-            INIFile nif = INIFile.Load(fileName);
-            INISection sectionReference = nif.Sections["DatabaseReference"];
+            INIFile iniFile = INIFile.Load(fileName);
+            INISection sectionReference = iniFile.Sections["DatabaseReference"];
             if (sectionReference == null)
             {
                 return null;
@@ -44,7 +44,7 @@ namespace CYMEVEL.Migration.Common
                     refFile.m_dataPath.Add(val.Value);
                 }
             }
-            INISection sectionMappings = nif.Sections["ArchiveMappings"];
+            INISection sectionMappings = iniFile.Sections["ArchiveMappings"];
             if (sectionMappings != null)
             {
                 foreach (INIValue val in sectionMappings)
