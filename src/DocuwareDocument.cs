@@ -123,12 +123,12 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
             // missing.
             if (pageFilesWithIndex.Count > 0)
             {
-                int lc = m_pageCount;
+                int expectedPageCount = m_pageCount;
                 if (ldoc.Length > 0)
                 {
-                    lc = ldoc.Length;
+                    expectedPageCount = ldoc.Length;
                 }
-                for (int i = 0; i < lc; i++)
+                for (int i = 0; i < expectedPageCount; i++)
                 {
                     DocuwarePage page = new DocuwarePage();
                     page.Number = (i + 1);
@@ -151,16 +151,16 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
             }
             else
             {
-                int ip = 1;
+                int pageNumber = 1;
                 foreach (string pageFile in extraFiles)
                 {
-                    log.InfoFormat("Registering " + pageFile + " as page " + ip.ToString());
+                    log.InfoFormat("Registering " + pageFile + " as page " + pageNumber.ToString());
                     DocuwarePage page = new DocuwarePage();
-                    page.Number = ip;
+                    page.Number = pageNumber;
                     page.IsMissing = false;
                     page.MetaFileName = metaFile;
                     page.DocFileName = pageFile;
-                    ip++;
+                    pageNumber++;
                     m_pages.Add(page);
                 }
             }
@@ -278,24 +278,24 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
                             // Documents are split into folders by ID, e.g. ID 70000 gives top
                             // level 1 (70000 / 65536) and sub level 17 ((70000 / 256) & 255), so
                             // path 001\017\0000070000.
-                            int fileCountTopLevel = (int)Math.Floor(m_documentID / 65536.0);
-                            int fileCountSubLevel = (m_documentID / 256) & 255;
+                            int topLevelFolder = (int)Math.Floor(m_documentID / 65536.0);
+                            int subLevelFolder = (m_documentID / 256) & 255;
                             if (m_archive.IsFlatPath)
                             {
                                 path = prefix + m_documentID.ToString("0000000000");
                             }
                             else
                             {
-                                path = (prefix + String.Format(@"{0}\{1}\{2}", fileCountTopLevel.ToString("000"), fileCountSubLevel.ToString("000"), m_documentID.ToString("0000000000")));
+                                path = (prefix + String.Format(@"{0}\{1}\{2}", topLevelFolder.ToString("000"), subLevelFolder.ToString("000"), m_documentID.ToString("0000000000")));
                             }
                         }
                         else
                         {
-                            int fileCountTopLevel = (int)Math.Floor(m_documentID / 65536.0);
-                            int fileCountSubLevel = (m_documentID / 256) & 255;
+                            int topLevelFolder = (int)Math.Floor(m_documentID / 65536.0);
+                            int subLevelFolder = (m_documentID / 256) & 255;
                             // Other archive versions pad the document ID to 8 digits instead of 10
                             // and use no prefix.
-                            path = String.Format(@"{0}\{1}\{2}", fileCountTopLevel.ToString("000"), fileCountSubLevel.ToString("000"), m_documentID.ToString("00000000"));
+                            path = String.Format(@"{0}\{1}\{2}", topLevelFolder.ToString("000"), subLevelFolder.ToString("000"), m_documentID.ToString("00000000"));
                         }
                         path = Path.Combine(ddir, path);
                         if (Directory.Exists(path))
