@@ -222,19 +222,16 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
         {
             var sb = new StringBuilder();
             List<DocuwarePage> pageToRemove = new List<DocuwarePage>();
-            Int32 nbr = 0;
             foreach (DocuwarePage page in this.m_pages)
             {
                 if (String.IsNullOrEmpty(page.DocFileName))
                 {
                     pageToRemove.Add(page);
-                    nbr++;
                     continue;
                 }
                 if (Utils.GetFileSize(page.DocFileName) <= 0)
                 {
                     pageToRemove.Add(page);
-                    nbr++;
                 }
             }
             for (int i = 0; i < pageToRemove.Count; i++)
@@ -251,7 +248,7 @@ namespace Belveza.ECM.Migration.DocuwareLibrary
             }
             filterLog = sb.ToString();
             this.m_pageCount = m_pages.Count;
-            return nbr;
+            return pageToRemove.Count;
         }
         /// <summary>
         /// Gets the full disk specific document path.
