@@ -178,11 +178,12 @@ namespace DocuwareLibrary.Tests
         [Fact]
         public void IntegrityCheckCountsMissingPagesAndStopsOnCancel()
         {
-            DocuwareArchive arc = m_db.LoadMapped().Archives["Invoices"];
+            DocuwareArchiveCollection archives = m_db.LoadMapped().Archives;
+            DocuwareArchive arc = archives["Invoices"];
             DocuwareIntegrityChecker checker = new DocuwareIntegrityChecker(arc);
             DocuwareIntegrityChecker cancelled = new DocuwareIntegrityChecker(arc);
             cancelled.ProgressChanged += (sender, e) => cancelled.Cancel = true;
-            DocuwareArchive moved = m_db.LoadMapped().Archives["Orders"];
+            DocuwareArchive moved = archives["Orders"];
             moved.SearchPaths.Remove(m_db.DataPath);
             DocuwareIntegrityChecker failing = new DocuwareIntegrityChecker(moved);
 
